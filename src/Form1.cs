@@ -396,12 +396,11 @@ namespace MelvoDor
             col3.Width = 80;
 
 
+            // No placeholder row for new entries: it keeps and shows no values under Mono.
+            this.dataGridView.AllowUserToAddRows = false;
             if (cdp3_x)
             {
-                // The grid keeps its default placeholder row for new entries, so one Rows.Add()
-                // gives two rows, index 0 and index 1. In the branch below, Rows[0] is that
-                // placeholder row itself.
-                this.dataGridView.Rows.Add();
+                this.dataGridView.Rows.Add(2);
                 this.dataGridView.Rows[0].Cells[0].Value = "R1VolumeFilter";
                 this.dataGridView.Rows[1].Cells[0].Value = "R1VSSFilter";
                 for (int i = 0; i < 2; i++)
@@ -414,6 +413,7 @@ namespace MelvoDor
             }
             else
             {
+                this.dataGridView.Rows.Add();
                 this.dataGridView.Rows[0].Cells[0].Value = "R1VolumeFilter";
                 for (int j = 1; j < 4; j++)
                 {
