@@ -609,6 +609,8 @@ namespace MelvoDor
                 richTextBox1.Text += "CDP Agent Not Installed \n";
                 return;
             }
+            uninstallDrivers("r1vssfltr");
+            uninstallDrivers("r1fltr");
             // Every status cell is reset to FAILED first, so only the checks rerun below can mark
             // a cell as passed.
             if (cdp3_x)
