@@ -188,6 +188,7 @@ namespace MelvoDor
                 // throws here and is reported as an unreadable key.
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(@"System\CurrentControlSet\Control\Class\{533c5b84-ec70-11d2-9505-00c04f79deaf}");
                 object value = key.GetValue("UpperFilters");
+                key.Close();
                 String[] reg_value = value as String[];
                 if (reg_value != null)
                 {
@@ -219,6 +220,7 @@ namespace MelvoDor
             {
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(@"System\CurrentControlSet\Control\Class\{533c5b84-ec70-11d2-9505-00c04f79deaf}");
                 object value = key.GetValue("UpperFilters");
+                key.Close();
                 String[] reg_value = value as String[];
                 // Passes only when r1vssfltr comes before r1fltr in UpperFilters. For example,
                 // {"r1vssfltr", "r1fltr"} returns true, but {"r1fltr", "r1vssfltr"} returns false
@@ -270,6 +272,7 @@ namespace MelvoDor
                 // as not located.
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\" + srcvname);
                 int value = (int) key.GetValue("Start");
+                key.Close();
                 if (value == 0)
                 {
                     richTextBox1.Text += srcvname + " Service Located\n";
