@@ -666,7 +666,7 @@ namespace MelvoDor
                         else
                         {
                             flag = false;
-                            richTextBox1.Text += "r1vssfltr.sys could be found on the correct location \n";
+                            richTextBox1.Text += "r1vssfltr.sys could not be found on the correct location \n";
                         }
                         String general = @"C:\WINDOWS\system32\drivers\r1fltr.sys";
                         if (System.IO.File.Exists(general))
@@ -677,7 +677,7 @@ namespace MelvoDor
                         else
                         {
                             flag = false;
-                            richTextBox1.Text += "r1fltr.sys could be found on the correct location \n";
+                            richTextBox1.Text += "r1fltr.sys could not be found on the correct location \n";
                         }
                     }
                     else
@@ -702,7 +702,7 @@ namespace MelvoDor
                         else
                         {
                             flag = false;
-                            richTextBox1.Text += "r1fltr.sys could be found on the correct location \n";
+                            richTextBox1.Text += "r1fltr.sys could not be found on the correct location \n";
                         }
                     }
                 }
@@ -736,7 +736,7 @@ namespace MelvoDor
                         else
                         {
                             flag = false;
-                            richTextBox1.Text += "r1vssfltr.sys could be found on the correct location \n";
+                            richTextBox1.Text += "r1vssfltr.sys could not be found on the correct location \n";
                         }
                         String general = @"C:\WINDOWS\system32\drivers\r1fltr.sys";
                         if (System.IO.File.Exists(general))
@@ -747,7 +747,7 @@ namespace MelvoDor
                         else
                         {
                             flag = false;
-                            richTextBox1.Text += "r1fltr.sys could be found on the correct location \n";
+                            richTextBox1.Text += "r1fltr.sys could not be found on the correct location \n";
                         }
                     }
                     else
@@ -769,7 +769,7 @@ namespace MelvoDor
                         else
                         {
                             flag = false;
-                            richTextBox1.Text += "r1fltr.sys could be found on the correct location \n";
+                            richTextBox1.Text += "r1fltr.sys could not be found on the correct location \n";
                         }
                     }
                 }
