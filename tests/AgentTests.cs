@@ -28,7 +28,7 @@ namespace MelvoDor.Tests
             Host.Agent();
             using (Manual_Driver_Install form = Host.Start())
             {
-                ((Button)form.Controls["Reinstall_btn"]).PerformClick();
+                Host.Press(form, "Reinstall_btn");
                 Host.AssertCells(Host.Grid(form), true);
                 Assert.False(form.Controls["Reinstall_btn"].Enabled);
                 Assert.Equal(new[] { "r1vssfltr", "r1fltr" }, Host.UpperFilters());
@@ -41,9 +41,9 @@ namespace MelvoDor.Tests
             string install = Host.Agent();
             using (Manual_Driver_Install form = Host.Start())
             {
-                ((Button)form.Controls["Reinstall_btn"]).PerformClick();
+                Host.Press(form, "Reinstall_btn");
                 File.Delete(Path.Combine(install, @"C:\WINDOWS\system32\drivers\r1fltr.sys"));
-                ((Button)form.Controls["Refresh_btn"]).PerformClick();
+                Host.Press(form, "Refresh_btn");
                 string log = Host.Log(form);
                 Assert.StartsWith("Registry Value validated for {533} r1vssfltr", log);
                 Assert.DoesNotContain("Validation of r1volume driver install successful", log);
@@ -62,7 +62,7 @@ namespace MelvoDor.Tests
         public void VssRegistryCheckNeedsTheVssFilterFirstAndReinstallUninstallsBeforeInstalling()
         {
             Host.Agent();
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"System\CurrentControlSet\Control\Class\{533c5b84-ec70-11d2-9505-00c04f79deaf}"))
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Host.ClassKey))
             {
                 key.SetValue("UpperFilters", new[] { "r1fltr", "r1vssfltr" }, RegistryValueKind.MultiString);
             }
@@ -73,7 +73,7 @@ namespace MelvoDor.Tests
                 Assert.False(Host.Green(grid, 1, 1));
                 Assert.Contains("Could not validate the required value of {533}", Host.Log(form));
 
-                ((Button)form.Controls["Reinstall_btn"]).PerformClick();
+                Host.Press(form, "Reinstall_btn");
                 Assert.Equal(new[] { "r1vssfltr", "r1fltr" }, Host.UpperFilters());
                 Host.AssertCells(Host.Grid(form), true);
             }
@@ -86,7 +86,7 @@ namespace MelvoDor.Tests
             File.Delete(Path.Combine(install, "belvofen-install-driver64.exe"));
             using (Manual_Driver_Install form = Host.Start())
             {
-                ((Button)form.Controls["Reinstall_btn"]).PerformClick();
+                Host.Press(form, "Reinstall_btn");
                 Assert.Contains("File/s do not exist", Host.Log(form));
                 Assert.Contains("r1fltr.sys could not be found on the correct location", Host.Log(form));
                 Host.AssertCells(Host.Grid(form), false);
@@ -113,7 +113,7 @@ namespace MelvoDor.Tests
             File.Delete(Path.Combine(install, "belvofen-install-driver64.exe"));
             using (Manual_Driver_Install form = Host.Start())
             {
-                ((Button)form.Controls["Reinstall_btn"]).PerformClick();
+                Host.Press(form, "Reinstall_btn");
                 Host.AssertCells(Host.Grid(form), true);
                 Assert.False(form.Controls["Reinstall_btn"].Enabled);
             }
@@ -126,7 +126,7 @@ namespace MelvoDor.Tests
             using (Manual_Driver_Install form = Host.Start())
             {
                 Assert.Single(Host.Grid(form).Rows);
-                ((Button)form.Controls["Reinstall_btn"]).PerformClick();
+                Host.Press(form, "Reinstall_btn");
                 Host.AssertCells(Host.Grid(form), true);
                 Assert.Equal(new[] { "r1fltr" }, Host.UpperFilters());
                 Assert.Null(Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\r1vssfltr"));

@@ -11,6 +11,8 @@ namespace MelvoDor.Tests
     // Starts the form as Program.Main does and reads what it shows.
     static class Host
     {
+        public const string ClassKey = @"System\CurrentControlSet\Control\Class\{533c5b84-ec70-11d2-9505-00c04f79deaf}";
+
         public static Manual_Driver_Install Start()
         {
             Manual_Driver_Install form = new Manual_Driver_Install();
@@ -46,7 +48,7 @@ namespace MelvoDor.Tests
 
         public static string[] UpperFilters()
         {
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"System\CurrentControlSet\Control\Class\{533c5b84-ec70-11d2-9505-00c04f79deaf}"))
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ClassKey))
             {
                 return (string[])key.GetValue("UpperFilters");
             }
@@ -74,6 +76,11 @@ namespace MelvoDor.Tests
         public static string Log(Form form)
         {
             return form.Controls["richTextBox1"].Text;
+        }
+
+        public static void Press(Form form, string button)
+        {
+            ((Button)form.Controls[button]).PerformClick();
         }
 
         public static void Click(Form form, string menu, string item)
