@@ -189,7 +189,8 @@ namespace MelvoDor
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(@"System\CurrentControlSet\Control\Class\{533c5b84-ec70-11d2-9505-00c04f79deaf}");
                 object value = key.GetValue("UpperFilters");
                 key.Close();
-                String[] reg_value = value as String[];
+                // A missing UpperFilters value, or one that is not a multi-string, lists no filter.
+                String[] reg_value = value as String[] ?? new String[0];
                 if (reg_value != null)
                 {
                     foreach (String val in reg_value)
@@ -221,7 +222,7 @@ namespace MelvoDor
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(@"System\CurrentControlSet\Control\Class\{533c5b84-ec70-11d2-9505-00c04f79deaf}");
                 object value = key.GetValue("UpperFilters");
                 key.Close();
-                String[] reg_value = value as String[];
+                String[] reg_value = value as String[] ?? new String[0];
                 // Passes only when r1vssfltr comes before r1fltr in UpperFilters. For example,
                 // {"r1vssfltr", "r1fltr"} returns true, but {"r1fltr", "r1vssfltr"} returns false
                 // because r1fltr is reached while flag is still false.

@@ -80,6 +80,24 @@ namespace MelvoDor.Tests
         }
 
         [Fact]
+        public void RegistryChecksFailWhenTheClassKeyHasNoUpperFilters()
+        {
+            Host.Agent();
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Host.ClassKey))
+            {
+                key.SetValue("Class", "Volume");
+            }
+            using (Manual_Driver_Install form = Host.Start())
+            {
+                DataGridView grid = Host.Grid(form);
+                Assert.False(Host.Green(grid, 0, 1));
+                Assert.False(Host.Green(grid, 1, 1));
+                Assert.Contains("Could not validate the required value of {71A}", Host.Log(form));
+                Assert.Contains("Could not validate the required value of {533}", Host.Log(form));
+            }
+        }
+
+        [Fact]
         public void ReinstallWithoutTheInstallerLogsMissingFilesAndStaysEnabled()
         {
             string install = Host.Agent();
