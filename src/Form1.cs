@@ -162,6 +162,8 @@ namespace MelvoDor
 
                 Process install = Process.Start(info);
                 StreamReader reader = install.StandardOutput;
+                // The output is read to its end, so that the installer never blocks on a full pipe.
+                reader.ReadToEnd();
 
                 // With the loop below, this returns only after the process has exited. The call
                 // runs on the UI thread, so the form does not respond until then.

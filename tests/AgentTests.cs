@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -94,6 +95,22 @@ namespace MelvoDor.Tests
                 Assert.False(Host.Green(grid, 1, 1));
                 Assert.Contains("Could not validate the required value of {71A}", Host.Log(form));
                 Assert.Contains("Could not validate the required value of {533}", Host.Log(form));
+            }
+        }
+
+        [Fact]
+        public void ReinstallReadsAnInstallerOutputThatFillsThePipe()
+        {
+            string install = Host.Agent();
+            // The installer writes more than a pipe holds first, and fails if nobody reads it.
+            File.Move(Path.Combine(install, "belvofen-install-driver64.exe"), Path.Combine(install, "installer.exe"));
+            File.WriteAllText(Path.Combine(install, "belvofen-install-driver64.exe"),
+                "#!/bin/sh\ntimeout 5 head -c 100000 /dev/zero || exit 1\nexec mono installer.exe \"$@\"\n");
+            Process.Start("chmod", "+x \"" + Path.Combine(install, "belvofen-install-driver64.exe") + "\"").WaitForExit();
+            using (Manual_Driver_Install form = Host.Start())
+            {
+                Host.Press(form, "Reinstall_btn");
+                Host.AssertCells(Host.Grid(form), true);
             }
         }
 
