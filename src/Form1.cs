@@ -808,6 +808,7 @@ namespace MelvoDor
                 
             } else if (cdp3_x) {
                 richTextBox1.Text += "Installation of BelvofenVSSfilter was unsuccessfull \n";
+                flag = false;
             }
 
             if (fltrFlg2)
@@ -832,10 +833,11 @@ namespace MelvoDor
             else
             {
                 richTextBox1.Text += "Installation of BelvofenVolumefilter was unsuccessfull \n";
+                flag = false;
             }
 
-            // Reinstall stays enabled whenever any check after installation failed, so the user
-            // can try again.
+            // Reinstall stays enabled whenever an installer did not run or any check after
+            // installation failed, so the user can try again.
             if (flag)
             {
                 Reinstall_btn.Enabled = false;
