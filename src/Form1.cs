@@ -172,6 +172,7 @@ namespace MelvoDor
                 {
 
                 } while (!install.HasExited);
+                install.Close();
 
             } catch(Exception) {
                 richTextBox1.Text += "Could not run the process " + name + "\n"; 
