@@ -356,6 +356,7 @@ namespace MelvoDor
             if(this.Controls.Contains(dataGridView))
             {
                 this.Controls.Remove(dataGridView);
+                dataGridView.Dispose();
             }
             dataGridView = new DataGridView();
             DataGridViewTextBoxColumn col0 = new DataGridViewTextBoxColumn();
