@@ -61,6 +61,7 @@ namespace MelvoDor
                 // reported as an unreadable key.
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment");
                 value = (string)key.GetValue(@"PROCESSOR_ARCHITECTURE");
+                key.Close();
             } catch (Exception)
             {
                 richTextBox1.Text += "Could not open the registry key \n";
@@ -100,6 +101,7 @@ namespace MelvoDor
                 if(key != null)
                 {
                     installPath = (string)key.GetValue("InstallLocation");
+                    key.Close();
                     return true;
                 }
                 else
@@ -108,6 +110,7 @@ namespace MelvoDor
                     if (key != null)
                     {
                         installPath = (string)key.GetValue("InstallLocation");
+                        key.Close();
                         return true;
                     }
                 }
@@ -118,6 +121,7 @@ namespace MelvoDor
                 if (key != null)
                 {
                     installPath = (string)key.GetValue("InstallLocation");
+                    key.Close();
                     return true;
                 }
                 else
@@ -126,6 +130,7 @@ namespace MelvoDor
                     if (key != null)
                     {
                         installPath = (string)key.GetValue("InstallLocation");
+                        key.Close();
                         return true;
                     }
                 }
@@ -135,6 +140,7 @@ namespace MelvoDor
                 if (key != null)
                 {
                     richTextBox1.Text += "Wrong version of CDP installed on this architecture. \n";
+                    key.Close();
                 }
                 return false;
             } else
@@ -275,8 +281,9 @@ namespace MelvoDor
                 // other value fails. A missing service key or Start value throws and is reported
                 // as not located.
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\" + srcvname);
-                int value = (int) key.GetValue("Start");
+                object start = key.GetValue("Start");
                 key.Close();
+                int value = (int) start;
                 if (value == 0)
                 {
                     richTextBox1.Text += srcvname + " Service Located\n";
