@@ -1060,6 +1060,8 @@ namespace MelvoDor
             this.PerformLayout();
 
         }
+
+        #endregion
     }
 
     static class Program
@@ -1078,4 +1080,3 @@ namespace MelvoDor
         }
     }
 }
-        #endregion
