@@ -614,7 +614,7 @@ namespace MelvoDor
 
 
         // Button to REINSTALL DRIVERS
-        private void button1_Click(object sender, EventArgs e)
+        private void Reinstall_Click(object sender, EventArgs e)
         {
             // Arch comes from the last initializeSetup, since it is not re-detected here. The
             // install directory is re-read, but the current directory is not reset.
@@ -943,7 +943,7 @@ namespace MelvoDor
             this.Reinstall_btn.TabIndex = 4;
             this.Reinstall_btn.Text = "Reinstall";
             this.Reinstall_btn.UseVisualStyleBackColor = true;
-            this.Reinstall_btn.Click += new System.EventHandler(this.button1_Click);
+            this.Reinstall_btn.Click += new System.EventHandler(this.Reinstall_Click);
             // 
             // richTextBox1
             // 
