@@ -273,23 +273,23 @@ namespace MelvoDor
 
         // Verify whether the specified drivers exist as 
         // registry key under \Service Drivers
-        private bool verifyService(String srcvname)
+        private bool verifyService(String serviceName)
         {
             try
             {
                 // Only a Start value of 0 passes. A value of 4 triggers the reboot prompt, and any
                 // other value fails. A missing service key or Start value throws and is reported
                 // as not located.
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\" + srcvname);
+                RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\" + serviceName);
                 object start = key.GetValue("Start");
                 key.Close();
                 int value = (int) start;
                 if (value == 0)
                 {
-                    richTextBox1.Text += srcvname + " Service Located\n";
+                    richTextBox1.Text += serviceName + " Service Located\n";
                 }
                 else if (value == 4) {
-                    richTextBox1.Text += srcvname + " Service found but is marked for delete\n";
+                    richTextBox1.Text += serviceName + " Service found but is marked for delete\n";
                     richTextBox1.Text += "Warning: Reboot required before installation \n";
                     // This call is reached from the constructor, so the modal box can appear
                     // before the main window is shown.
@@ -297,12 +297,12 @@ namespace MelvoDor
                     return false;
                 } else
                 {
-                    richTextBox1.Text += "Service found but with improper service status " + srcvname + "\n";
+                    richTextBox1.Text += "Service found but with improper service status " + serviceName + "\n";
                     return false;
                 }
             } catch (Exception)
             {
-                richTextBox1.Text += "Could not locate service " + srcvname + "\n";
+                richTextBox1.Text += "Could not locate service " + serviceName + "\n";
                 return false;
             }
             return true;
