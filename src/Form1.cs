@@ -167,9 +167,8 @@ namespace MelvoDor
                 info.UseShellExecute = false;
 
                 Process install = Process.Start(info);
-                StreamReader reader = install.StandardOutput;
                 // The output is read to its end, so that the installer never blocks on a full pipe.
-                reader.ReadToEnd();
+                install.StandardOutput.ReadToEnd();
 
                 // With the loop below, this returns only after the process has exited. The call
                 // runs on the UI thread, so the form does not respond until then.
@@ -486,8 +485,7 @@ namespace MelvoDor
                     flag = false;
                 }
 
-                String system = @"C:\WINDOWS\system32\drivers\r1vssfltr.sys";
-                if (System.IO.File.Exists(system))
+                if (System.IO.File.Exists(@"C:\WINDOWS\system32\drivers\r1vssfltr.sys"))
                 {
                     richTextBox1.Text += "r1vssfltr.sys exists \n";
                     this.updateGridValue("PASSED", 1, 3);
@@ -518,8 +516,7 @@ namespace MelvoDor
                 flag = false;
             }
 
-            String general = @"C:\WINDOWS\system32\drivers\r1fltr.sys";
-            if (System.IO.File.Exists(general))
+            if (System.IO.File.Exists(@"C:\WINDOWS\system32\drivers\r1fltr.sys"))
             {
                 richTextBox1.Text += "r1fltr.sys exists \n";
                 this.updateGridValue("PASSED", 0, 3);
@@ -669,8 +666,7 @@ namespace MelvoDor
                         }
                         // The file checks run whether or not the installers ran, so a driver file
                         // left from before still shows as passed.
-                        String system = @"C:\WINDOWS\system32\drivers\r1vssfltr.sys";
-                        if (System.IO.File.Exists(system))
+                        if (System.IO.File.Exists(@"C:\WINDOWS\system32\drivers\r1vssfltr.sys"))
                         {
                             richTextBox1.Text += "r1vssfltr.sys found on the correct location \n";
                             updateGridValue("PASSED", 1, 3);
@@ -680,8 +676,7 @@ namespace MelvoDor
                             flag = false;
                             richTextBox1.Text += "r1vssfltr.sys could not be found on the correct location \n";
                         }
-                        String general = @"C:\WINDOWS\system32\drivers\r1fltr.sys";
-                        if (System.IO.File.Exists(general))
+                        if (System.IO.File.Exists(@"C:\WINDOWS\system32\drivers\r1fltr.sys"))
                         {
                             richTextBox1.Text += "r1fltr.sys found on the correct location \n";
                             updateGridValue("PASSED", 0, 3);
@@ -705,8 +700,7 @@ namespace MelvoDor
                         {
                             richTextBox1.Text += "File/s do not exist \n";
                         }
-                        String general = @"C:\WINDOWS\system32\drivers\r1fltr.sys";
-                        if (System.IO.File.Exists(general))
+                        if (System.IO.File.Exists(@"C:\WINDOWS\system32\drivers\r1fltr.sys"))
                         {
                             richTextBox1.Text += "r1fltr.sys found on the correct location \n";
                             updateGridValue("PASSED", 0, 3);
@@ -739,8 +733,7 @@ namespace MelvoDor
                         {
                             richTextBox1.Text += "File/s do not exist \n";
                         }
-                        String system = @"C:\WINDOWS\system32\drivers\r1vssfltr.sys";
-                        if (System.IO.File.Exists(system))
+                        if (System.IO.File.Exists(@"C:\WINDOWS\system32\drivers\r1vssfltr.sys"))
                         {
                             richTextBox1.Text += "r1vssfltr.sys found on the correct location \n";
                             updateGridValue("PASSED", 1, 3);
@@ -750,8 +743,7 @@ namespace MelvoDor
                             flag = false;
                             richTextBox1.Text += "r1vssfltr.sys could not be found on the correct location \n";
                         }
-                        String general = @"C:\WINDOWS\system32\drivers\r1fltr.sys";
-                        if (System.IO.File.Exists(general))
+                        if (System.IO.File.Exists(@"C:\WINDOWS\system32\drivers\r1fltr.sys"))
                         {
                             richTextBox1.Text += "r1fltr.sys found on the correct location \n";
                             updateGridValue("PASSED", 0, 3);
@@ -772,8 +764,7 @@ namespace MelvoDor
                         {
                             richTextBox1.Text += "File/s do not exist \n";
                         }
-                        String general = @"C:\WINDOWS\system32\drivers\r1fltr.sys";
-                        if (System.IO.File.Exists(general))
+                        if (System.IO.File.Exists(@"C:\WINDOWS\system32\drivers\r1fltr.sys"))
                         {
                             richTextBox1.Text += "r1fltr.sys found on the correct location \n";
                             updateGridValue("PASSED", 0, 3);
